@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ChatManager : MonoBehaviour {
+
+    public InputField chatInputField;
+
+    public GameObject message;
+    public Transform chatContent;
+
+    private GameManager manager;
+    private GameObject localPlayer;
+
+    void Start() {
+        manager = GameObject.FindGameObjectWithTag("Manager").GetComponent<GameManager>();
+    }
+
+    void Update() {
+        if(localPlayer == null) {
+            if(manager != null) localPlayer = manager.localPlayer;
+            else localPlayer = GameObject.FindGameObjectWithTag("Manager").GetComponent<LobbyManager>().localPlayer;
+        }
+    }
+
+    public void SendMessage() {
+
+        if(chatInputField.text.Length > 0) {
+            localPlayer.GetComponent<PhotonView>().RPC("SendMessage", PhotonTargets.All, localPlayer.GetComponent<PhotonView>().owner.NickName, chatInputField.text);
+            chatInputField.text = string.Empty;
+        }
+    }
+
+    public void AddMessage(string username, string content) {
+        GameObject newMessage = Instantiate(message) as GameObject;
+        newMessage.transform.SetParent(chatContent);
+        newMessage.transform.localScale = new Vector3(1, 1, 1);
+        newMessage.transform.SetAsLastSibling();
+        newMessage.GetComponent<Text>().text = username + ": " + content;
+        Destroy(newMessage, 8);
+    }
+
+}
