@@ -1,0 +1,285 @@
+// The start of the game, doing the engine's part: builds the prefabs and scenes (Scenes.cs), loads Menu and runs the
+// loop on typed commands from standard input, one a line: `Type.Method args` (a button), `text OBJECT VALUE`,
+// `touch FINGER PHASE X Y`, `wait SECONDS`, `remote NAME join|spawn|leave`, `rpc OWNER METHOD args`, `show`.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+
+public static class Program {
+	const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
+	// A command that cannot be carried out, and why.
+	class Refusal : Exception {
+		public Refusal(string why) : base(why) {}
+	}
+
+	public static void Main() {
+		Start();
+		for(string line; (line = Console.ReadLine()) != null;) {
+			Command(line);
+		}
+	}
+
+	public static void Start() {
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Engine.Reset();
+		UnityEngine.Random.InitState(2019);
+		Scenes.Setup();
+		SceneManager.LoadScene("Menu");
+		Engine.Frame(); // loads Menu
+		Engine.Frame(); // starts it
+	}
+
+	// Carries out one typed command; what went wrong is printed in one line.
+	public static void Command(string line) {
+		line = line.Trim();
+		string[] a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if(a.Length == 0) {
+			return;
+		}
+		try {
+			Run(line, a);
+		}
+		catch(Exception e) {
+			if(e is TargetInvocationException && e.InnerException != null) {
+				e = e.InnerException;
+			}
+			Console.WriteLine(a[0] + ": " + (e is Refusal ? "" : e.GetType().Name + ": ") + e.Message.Split('\n')[0]);
+		}
+	}
+
+	static void Run(string line, string[] a) {
+		switch(a[0]) {
+			case "show":
+				Show();
+				return;
+			case "wait":
+				Need(a, 2, "wait SECONDS");
+				Engine.Run(F(a[1]));
+				return;
+			case "touch":
+				Need(a, 5, "touch FINGER PHASE X Y");
+				if(!Enum.TryParse(a[2], true, out TouchPhase phase)) {
+					throw new Refusal("not a touch phase: " + a[2]);
+				}
+				Input.AddTouch((int)F(a[1]), phase, new Vector2(F(a[3]), F(a[4])));
+				break;
+			case "text":
+				Need(a, 2, "text OBJECT VALUE");
+				TypeText(line.Substring(4).Trim());
+				break;
+			case "remote":
+				Need(a, 3, "remote NAME join|spawn|leave");
+				if(PhotonNetwork.room == null) {
+					throw new Refusal("not in a room");
+				}
+				if(a[2] == "join") {
+					if(PhotonNetwork.playerList.Any(p => p.NickName == a[1])) {
+						throw new Refusal(a[1] + " is already in the room");
+					}
+					PhotonNetwork.RemoteJoin(a[1]);
+				}
+				else if(a[2] == "leave") {
+					PhotonNetwork.RemoteLeave(Player(a[1]));
+				}
+				else if(a[2] == "spawn") {
+					Spawn(Player(a[1]));
+				}
+				else {
+					throw new Refusal("join, spawn or leave, not " + a[2]);
+				}
+				break;
+			case "rpc":
+				Need(a, 3, "rpc OWNER METHOD args");
+				Rpc(Player(a[1]), a);
+				break;
+			default:
+				Button(a);
+				break;
+		}
+		Engine.Frame();
+	}
+
+	// `Type.Method args`: calls the public method of the scene's active component of that type.
+	static void Button(string[] a) {
+		int dot = a[0].IndexOf('.');
+		if(dot < 1) {
+			throw new Refusal("unknown command; commands: Type.Method args, text, touch, wait, remote, rpc, show");
+		}
+		string typeName = a[0].Substring(0, dot), methodName = a[0].Substring(dot + 1);
+		Type type = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).SelectMany(Types)
+			.FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t)) ?? throw new Refusal("no component type " + typeName);
+		Component component = Engine.Objects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Component>())
+			.FirstOrDefault(type.IsInstanceOfType) ?? throw new Refusal("no active " + typeName + " in this scene");
+		MethodInfo[] methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == methodName).ToArray();
+		if(methods.Length == 0) {
+			throw new Refusal(typeName + " has no public method " + methodName);
+		}
+		foreach(MethodInfo method in methods) {
+			object[] args = Args(method.GetParameters(), a, 1);
+			if(args != null) {
+				if(method.Invoke(component, args) is IEnumerator routine && component is MonoBehaviour behaviour) {
+					behaviour.StartCoroutine(routine);
+				}
+				return;
+			}
+		}
+		throw new Refusal("wrong arguments for " + Signature(methods[0]));
+	}
+
+	// `text OBJECT VALUE`: the InputField's text or the Slider's value on the object of that name.
+	static void TypeText(string rest) {
+		GameObject go = Engine.Objects()
+			.Where(o => (o.GetComponent<InputField>() != null || o.GetComponent<Slider>() != null) && (rest + " ").StartsWith(o.name + " "))
+			.OrderByDescending(o => o.activeInHierarchy).ThenByDescending(o => o.name.Length).FirstOrDefault() ?? throw new Refusal("no input field or slider named " + rest);
+		string value = rest.Substring(go.name.Length).Trim();
+		InputField field = go.GetComponent<InputField>();
+		if(field != null) {
+			field.text = value;
+		}
+		else {
+			go.GetComponent<Slider>().value = F(value);
+		}
+	}
+
+	// `remote NAME spawn`: the scene's player prefab owned by NAME, 5 m in front of the local player, on the ground, facing it.
+	static void Spawn(PhotonPlayer owner) {
+		GameObject manager = GameObject.FindGameObjectWithTag("Manager");
+		GameManager game = manager != null ? manager.GetComponent<GameManager>() : null;
+		LobbyManager lobby = manager != null ? manager.GetComponent<LobbyManager>() : null;
+		GameObject prefab = game != null ? game.player : lobby != null ? lobby.player : null;
+		GameObject local = game != null ? game.localPlayer : lobby != null ? lobby.localPlayer : null;
+		if(prefab == null) {
+			throw new Refusal("no player to spawn in this scene");
+		}
+		Vector3 at = local != null ? local.transform.position : Vector3.zero;
+		Vector3 ahead = local != null ? local.transform.forward : Vector3.forward;
+		ahead = new Vector3(ahead.x, 0, ahead.z).normalized;
+		Vector3 position = at + ahead * 5;
+		RaycastHit hit;
+		if(Physics.Raycast(new Vector3(position.x, 1000, position.z), -Vector3.up, out hit)) {
+			position.y = hit.point.y + prefab.GetComponent<CharacterController>().height / 2;
+		}
+		PhotonNetwork.RemoteInstantiate(owner, prefab.name, position, Quaternion.LookRotation(-ahead));
+	}
+
+	// `rpc OWNER METHOD args`: METHOD called on all clients through the view OWNER owns (scene views: the master)
+	// whose object has that [PunRPC].
+	static void Rpc(PhotonPlayer owner, string[] a) {
+		var found = (from go in Engine.Objects() orderby go.activeInHierarchy descending
+			from view in go.GetComponents<PhotonView>() where (view.owner ?? PhotonNetwork.playerList[0]).NickName == owner.NickName
+			from behaviour in go.GetComponents<MonoBehaviour>()
+			from method in behaviour.GetType().GetMethods(all) where method.Name == a[2] && method.IsDefined(typeof(PunRPC), true)
+			select (view, method)).ToList();
+		if(found.Count == 0) {
+			throw new Refusal(a[1] + " owns no view with an RPC " + a[2]);
+		}
+		foreach(var (view, method) in found) {
+			object[] args = Args(method.GetParameters(), a, 3);
+			if(args != null) {
+				view.RPC(a[2], PhotonTargets.All, args);
+				return;
+			}
+		}
+		throw new Refusal("wrong arguments for " + Signature(found[0].method));
+	}
+
+	// `show`: the screen, each active UI element with its text or value, the map's markers, the GUI labels.
+	static void Show() {
+		GameObject manager = GameObject.FindGameObjectWithTag("Manager");
+		MapManager map = manager != null ? manager.GetComponent<MapManager>() : null;
+		RectTransform[] markers = map != null && map.map.gameObject.activeInHierarchy ? new[] { map.playerMarker, map.safeAreaMarker } : new RectTransform[0];
+		foreach(GameObject go in Engine.Objects()) {
+			if(!go.activeInHierarchy || !Visible(go.transform) || markers.Any(m => m.gameObject == go)) {
+				continue;
+			}
+			Text text = go.GetComponent<Text>();
+			InputField field = go.GetComponent<InputField>();
+			Slider slider = go.GetComponent<Slider>();
+			Image image = go.GetComponent<Image>();
+			if(text != null) {
+				Console.WriteLine(go.name + ": \"" + text.text + "\"");
+			}
+			else if(field != null) {
+				Console.WriteLine(go.name + ": [" + field.text + "]");
+			}
+			else if(slider != null) {
+				Console.WriteLine(go.name + " = " + slider.value);
+			}
+			else if(image != null && image.enabled && image.color.a > 0.01f) {
+				Console.WriteLine("[" + go.name + "]");
+			}
+		}
+		foreach(RectTransform marker in markers) {
+			Vector2 p = marker.anchoredPosition;
+			Console.WriteLine(marker.name + " at (" + p.x.ToString("F0") + ", " + p.y.ToString("F0") + ")" + (marker.GetComponent<Image>().enabled ? "" : " hidden"));
+		}
+		foreach(string label in GUI.labels) {
+			Console.WriteLine("label: " + label);
+		}
+	}
+
+	// Not faded out by a CanvasGroup on it or above it.
+	static bool Visible(Transform t) {
+		for(; t != null; t = t.parent) {
+			CanvasGroup group = t.GetComponent<CanvasGroup>();
+			if(group != null && group.alpha < 0.01f) {
+				return false;
+			}
+		}
+		return true;
+	}
+
+	// The arguments a[from..] as the parameters' types (a Vector3 takes three numbers, a last string the rest), or null.
+	static object[] Args(ParameterInfo[] parameters, string[] a, int from) {
+		object[] args = new object[parameters.Length];
+		int i = from;
+		for(int k = 0; k < parameters.Length; k++) {
+			Type type = parameters[k].ParameterType;
+			int n = type == typeof(Vector3) ? 3 : type == typeof(string) && k == parameters.Length - 1 ? Math.Max(1, a.Length - i) : 1;
+			if(i + n > a.Length) {
+				return null;
+			}
+			string s = a[i];
+			args[k] = type == typeof(Vector3) ? new Vector3(F(s), F(a[i + 1]), F(a[i + 2]))
+				: type == typeof(string) ? string.Join(" ", a, i, n)
+				: type == typeof(bool) ? bool.Parse(s)
+				: type.IsEnum ? Enum.Parse(type, s, true)
+				: Convert.ChangeType(F(s), type);
+			i += n;
+		}
+		return i == a.Length ? args : null;
+	}
+
+	static float F(string s) {
+		return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : throw new Refusal("not a number: " + s);
+	}
+
+	static void Need(string[] a, int count, string usage) {
+		if(a.Length < count) {
+			throw new Refusal("usage: " + usage);
+		}
+	}
+
+	static PhotonPlayer Player(string name) {
+		return PhotonNetwork.playerList.FirstOrDefault(p => p.NickName == name) ?? throw new Refusal("no player " + name + " in the room");
+	}
+
+	static string Signature(MethodInfo method) {
+		return method.DeclaringType.Name + "." + method.Name + "(" + string.Join(", ", method.GetParameters().Select(p => p.ParameterType.Name + " " + p.Name)) + ")";
+	}
+
+	static Type[] Types(Assembly assembly) {
+		try {
+			return assembly.GetTypes();
+		}
+		catch(ReflectionTypeLoadException e) {
+			return e.Types.Where(t => t != null).ToArray();
+		}
+	}
+}
