@@ -221,7 +221,6 @@ namespace UnityEngine {
 
 	public static class Screen {
 		public static int width { get { return 1920; } }
-		public static int height { get { return 1080; } }
 	}
 
 	public static class PlayerPrefs {

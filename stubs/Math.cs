@@ -177,15 +177,9 @@ namespace UnityEngine {
 		public static float Sqrt(float v) { return (float)Math.Sqrt(v); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Asin(float v) { return (float)Math.Asin(Clamp(v, -1, 1)); }
-		public static float Atan(float v) { return (float)Math.Atan(v); }
 		public static float Acos(float v) { return (float)Math.Acos(Clamp(v, -1, 1)); }
-		public static float Sin(float v) { return (float)Math.Sin(v); }
-		public static float Cos(float v) { return (float)Math.Cos(v); }
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
-		public static float Max(float a, float b) { return a > b ? a : b; }
-		public static int Max(int a, int b) { return a > b ? a : b; }
-		public static bool Approximately(float a, float b) { return Math.Abs(a - b) < 1e-5f; }
 	}
 
 	public static class Random {
