@@ -105,7 +105,6 @@ public static class Scenes {
 		data.size = new Vector3(1000, 100, 1000);
 		data.alphamapResolution = 64;
 		data.alphamapLayers = 4;
-		data.SetDetailResolution(64, 8);
 		float[,] heights = new float[65, 65];
 		for(int z = 0; z < 65; z++) {
 			for(int x = 0; x < 65; x++) {

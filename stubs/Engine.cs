@@ -124,6 +124,13 @@ namespace UnityEngine {
 			return c;
 		}
 
+		// Deactivating an object stops its behaviours' coroutines at once.
+		internal static void StopInactive() {
+			foreach(Coroutine c in coroutines) {
+				if(!c.owner.gameObject.activeInHierarchy) c.stopped = true;
+			}
+		}
+
 		static void Step(Coroutine c) {
 			if(c.stopped) return;
 			if(c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) {

@@ -147,6 +147,7 @@ namespace UnityEngine {
 		public void SetActive(bool value) {
 			bool was = activeInHierarchy;
 			active = value;
+			if(was && !activeInHierarchy) Engine.StopInactive();
 			if(!was && activeInHierarchy) {
 				foreach(MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>()) {
 					if(b.enabled && b.started) Engine.Call(b, "OnEnable");
@@ -166,6 +167,7 @@ namespace UnityEngine {
 		}
 
 		public T GetComponent<T>() {
+			if(destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
 			foreach(Component c in components) {
 				if(c is T) return (T)(object)c;
 			}
@@ -236,6 +238,10 @@ namespace UnityEngine {
 		public void StopCoroutine(Coroutine routine) {
 			if(routine != null) routine.stopped = true;
 		}
+	}
+
+	public class MissingReferenceException : Exception {
+		public MissingReferenceException(string message) : base(message) { }
 	}
 
 	public class Coroutine {

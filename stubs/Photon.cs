@@ -238,7 +238,7 @@ public static class PhotonNetwork {
 			return;
 		}
 		foreach (GameObject go in Engine.Objects()) {
-			PhotonView view = go.GetComponent<PhotonView>();
+			PhotonView view = go ? go.GetComponent<PhotonView>() : null;
 			if (view != null && view.owner == player) {
 				Object.Destroy(go);
 			}

@@ -21,9 +21,19 @@ public class CombatTests : Play {
 
 	// That pickup 2 m ahead, seen by Pickup.Update a frame later, then picked up.
 	void Take(string prefab) {
-		PhotonNetwork.InstantiateSceneObject(prefab, Cam().position + Cam().forward * 2, Quaternion.identity, 0, null);
+		Take(PhotonNetwork.InstantiateSceneObject(prefab, Vector3.zero, Quaternion.identity, 0, null));
+	}
+
+	void Take(GameObject item) {
+		item.transform.position = Cam().position + Cam().forward * 2;
 		Engine.Frame();
 		Do("ControlManager.Pickup");
+	}
+
+	// the pickup of that weapon nearest the player: the one it dropped
+	GameObject Dropped(string weapon) {
+		return Engine.Objects().Where(o => o.activeInHierarchy && o.name == weapon + " Pickup(Clone)")
+			.OrderBy(o => Vector3.Distance(o.transform.position, me.transform.position)).First();
 	}
 
 	void Shoot() {
@@ -105,11 +115,17 @@ public class CombatTests : Play {
 	public void WeaponsFillPrimaryThenSecondaryAndSwitch() {
 		Begin();
 		WeaponsManager slots = Find<WeaponsManager>();
+		Do("ControlManager.Reload", "ControlManager.SwitchWeapons");
 		Take("M4 Pickup");
 		Assert.Equal("M4", slots.primaryWeapon.name);
 		Assert.Same(slots.primaryWeapon, slots.currentWeapon);
 		Assert.Equal("M4", game.weaponNameText.text);
 		Assert.Equal("30/60", game.weaponAmmoText.text);
+		// the same weapon again, the secondary slot empty: its bullets; no switch with one weapon
+		Take("M4 Pickup");
+		Do("ControlManager.SwitchWeapons");
+		Assert.Null(slots.secondaryWeapon);
+		Assert.Equal("30/120", game.weaponAmmoText.text);
 		Take("Shotgun Pickup");
 		Assert.Equal("Shotgun", slots.secondaryWeapon.name);
 		Assert.Same(slots.secondaryWeapon, slots.currentWeapon);
@@ -132,6 +148,17 @@ public class CombatTests : Play {
 		Shoot();
 		Assert.Equal(4, me.currentWeapon.currentMagazine);
 		Assert.Equal(8, Count("Bullet Tracer(Clone)"));
+		// switched away and back before its next shot, it fires again
+		Do("ControlManager.SwitchWeapons", "ControlManager.SwitchWeapons", "wait 1");
+		Shoot();
+		Assert.Equal(3, me.currentWeapon.currentMagazine);
+		// a semi-automatic, held, fires at its rate
+		Do("ControlManager.SwitchWeapons", "wait 1");
+		Weapon gun = me.currentWeapon;
+		gun.type = Weapon.weaponType.semiAutomatic;
+		int magazine = gun.currentMagazine;
+		Do("ControlManager.ActionPress", "wait 1", "ControlManager.ActionRelease");
+		Assert.InRange(magazine - gun.currentMagazine, 8, 10);
 	}
 
 	[Fact]
@@ -252,10 +279,16 @@ public class CombatTests : Play {
 		Take("SCAR Pickup");
 		Assert.Same(slots.secondaryWeapon, slots.currentWeapon);
 		Assert.Equal("SCAR M4", slots.currentWeapon.name + " " + slots.primaryWeapon.name);
-		GameObject dropped = Engine.Objects().Where(o => o.activeInHierarchy && o.name == "Shotgun Pickup(Clone)")
-			.OrderBy(o => Vector3.Distance(o.transform.position, me.transform.position)).First();
+		GameObject dropped = Dropped("Shotgun");
 		Assert.Equal(4, dropped.GetComponent<WeaponItem>().currentMagazine);
 		Assert.Equal(20, dropped.GetComponent<WeaponItem>().totalBullets);
+		// dropped while reloading, taken again, it reloads
+		Shoot();
+		Do("ControlManager.Reload");
+		Take("Shotgun Pickup");
+		Take(Dropped("SCAR"));
+		Do("wait 2.5");
+		Assert.Equal("20/39", game.weaponAmmoText.text);
 	}
 
 	[Fact]

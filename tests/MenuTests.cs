@@ -131,6 +131,9 @@ public class MenuTests : Play {
 			Assert.Empty(Chat());
 			Do("wait 25");
 		}
+		// nor from a dead player
+		Do($"rpc {Name()} Damage 100 Bob Spine 0 0 1 10", "text Chat Input gg", "ChatManager.SendMessage");
+		Assert.Empty(Chat());
 	}
 
 	[Fact]

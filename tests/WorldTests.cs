@@ -106,7 +106,8 @@ public class WorldTests : Play {
 		TerrainData data = Terrain.activeTerrain.terrainData;
 		TerrainGeneration g = Find<TerrainGeneration>();
 		float[,,] splat = data.GetAlphamaps(0, 0, 64, 64);
-		int[,] grass = data.GetDetailLayer(0, 0, 64, 64, 0);
+		// the default detail grid, 1024 cells wide: 16 a splat cell
+		int[,] grass = data.GetDetailLayer(0, 0, 1024, 1024, 0);
 		for(int r = 0; r < 64; r++) {
 			for(int c = 0; c < 64; c++) {
 				float h = data.GetHeight(Mathf.RoundToInt(c * 65 / 64f), Mathf.RoundToInt(r * 65 / 64f));
@@ -116,7 +117,7 @@ public class WorldTests : Play {
 				Assert.Equal(cliff ? 0 : 1 - k, splat[r, c, 0], 4);
 				Assert.Equal(cliff ? 0 : k, splat[r, c, 1], 4);
 				Assert.Equal(cliff ? 1 : 0, splat[r, c, 2] + splat[r, c, 3]);
-				Assert.Equal(!cliff && k > 0.5f ? g.detailGrassDensity : 0, grass[r, c]);
+				Assert.Equal(!cliff && k > 0.5f ? g.detailGrassDensity : 0, grass[r * 16 + 15, c * 16 + 15]);
 			}
 		}
 	}
@@ -166,10 +167,10 @@ public class WorldTests : Play {
 		ToWorld();
 		TerrainData data = Terrain.activeTerrain.terrainData;
 		float[,,] splat = data.GetAlphamaps(0, 0, 64, 64);
-		int[,] grass = data.GetDetailLayer(0, 0, 64, 64, 0);
+		int[,] grass = data.GetDetailLayer(0, 0, 1024, 1024, 0);
 		// a cliff (54 degrees), the beach band (4.8125 m), grass (14 m)
 		foreach(var (r, c, sand, green, density) in new[] { (19, 37, 0f, 0f, 0), (5, 32, 0.796875f, 0.203125f, 0), (32, 32, 0, 1, 8) }) {
-			Assert.Equal((sand, green, 1 - sand - green, density), (splat[r, c, 0], splat[r, c, 1], splat[r, c, 2], grass[r, c]));
+			Assert.Equal((sand, green, 1 - sand - green, density), (splat[r, c, 0], splat[r, c, 1], splat[r, c, 2], grass[r * 16, c * 16]));
 		}
 		// of nine trees, those on the beach and on the cliffs are gone
 		Assert.Equal(new[] { new Vector2(0.5f, 0.6f), new Vector2(0.3f, 0.65f), new Vector2(0.4f, 0.25f) }, data.treeInstances.Select(t => new Vector2(t.position.x, t.position.z)));

@@ -24,7 +24,7 @@ public class ChatManager : MonoBehaviour {
 
     public void SendMessage() {
 
-        if(chatInputField.text.Length > 0) {
+        if(chatInputField.text.Length > 0 && localPlayer != null) {
             localPlayer.GetComponent<PhotonView>().RPC("SendMessage", PhotonTargets.All, localPlayer.GetComponent<PhotonView>().owner.NickName, chatInputField.text);
             chatInputField.text = string.Empty;
         }

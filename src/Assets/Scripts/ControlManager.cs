@@ -78,7 +78,7 @@ public class ControlManager : MonoBehaviour {
     }
 
     public void Reload() {
-        if (player.currentWeapon.GetComponent<Weapon>().currentMagazine < player.currentWeapon.GetComponent<Weapon>().magazineSize &&
+        if (player.currentWeapon != null && player.currentWeapon.GetComponent<Weapon>().currentMagazine < player.currentWeapon.GetComponent<Weapon>().magazineSize &&
                 player.currentWeapon.GetComponent<Weapon>().totalBullets > 0 && player.currentWeapon.GetComponent<Weapon>().reloading == false &&
                 player.currentWeapon.GetComponent<Weapon>().shooting == false) { // Si se puede recargar el arma...
             player.currentWeapon.GetComponent<Weapon>().StartCoroutine("Reload");

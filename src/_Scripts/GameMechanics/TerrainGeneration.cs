@@ -101,7 +101,7 @@ public class TerrainGeneration : MonoBehaviour{
         {
             for (int x = 0; x < terrainData.detailResolution; x++)
             {
-                var mix = TerrainSurface.GetMainTexture(new Vector2(y, x));
+                var mix = TerrainSurface.GetMainTexture(new Vector2(y * terrainData.alphamapHeight / terrainData.detailResolution, x * terrainData.alphamapWidth / terrainData.detailResolution));
 
                 float y_01 = (float)y / (float)terrainData.alphamapHeight;
                 float x_01 = (float)x / (float)terrainData.alphamapWidth;

@@ -79,6 +79,8 @@ public class Weapon : MonoBehaviour
 
     private void OnEnable()
     {
+        canShoot = true;
+        reloading = false;
         StartCoroutine(Deploy());
     }
 
@@ -108,7 +110,7 @@ public class Weapon : MonoBehaviour
 
         if (control.actionPressed && canShoot && weaponPhotonView.isMine && currentMagazine >= 1)
         {
-            if (type == weaponType.automatic)
+            if (type == weaponType.automatic || type == weaponType.semiAutomatic)
             {
                 Shot();
                 StartCoroutine(NextShoot());

@@ -31,7 +31,7 @@ public class WeaponsManager : MonoBehaviour
             {
                 weaponsPhotonView.RPC("AddWeapon", PhotonTargets.All, weaponName, currentMagazine, totalBullets, 0);
             }
-            else if (secondaryWeapon == null)
+            else if (secondaryWeapon == null && weaponName != primaryWeapon.name)
             {
                 if(currentWeapon != null)
                 {
@@ -68,9 +68,9 @@ public class WeaponsManager : MonoBehaviour
 
     public void SwitchWeapons()
     {
-        if (weaponsPhotonView.isMine && !currentWeapon.GetComponent<Weapon>().shooting && !currentWeapon.GetComponent<Weapon>().reloading)
+        if (weaponsPhotonView.isMine && currentWeapon != null && !currentWeapon.GetComponent<Weapon>().shooting && !currentWeapon.GetComponent<Weapon>().reloading)
         {
-            if (currentWeapon == primaryWeapon)
+            if (currentWeapon == primaryWeapon && secondaryWeapon != null)
             {
                 var weapon = secondaryWeapon.GetComponent<Weapon>();
                 weaponsPhotonView.RPC("EquipWeapon", PhotonTargets.All, secondaryWeapon.name, weapon.currentMagazine, weapon.totalBullets);
