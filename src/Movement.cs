@@ -114,9 +114,9 @@ public class Movement : MonoBehaviour {
 			control.jumpPressed = false;
 			moveDirection = new Vector3(0, moveDirection.y, 0);
 		}
-		Vector3 a = transform.position;
-		a = new Vector3(Mathf.Clamp(a.x, -limit.x, limit.x), a.y, Mathf.Clamp(a.z, -limit.y, limit.y));
-		transform.position = a;
+		Vector3 position = transform.position;
+		position = new Vector3(Mathf.Clamp(position.x, -limit.x, limit.x), position.y, Mathf.Clamp(position.z, -limit.y, limit.y));
+		transform.position = position;
 		moveDirection.y -= currentGravity * Time.deltaTime;
 		grounded = (controller.Move(moveDirection * Time.deltaTime) & CollisionFlags.CollidedBelow) != 0;
 	}

@@ -173,9 +173,9 @@ public class NetworkPlayer : MonoBehaviour {
 			}
 		}
 		if(photonView.isMine) {
-			float temp = playerCamera.transform.localRotation.eulerAngles.x;
-			temp = ClampAngle.Clamp(temp, -20, 40);
-			photonView.RPC("UpdateSpineRotation", PhotonTargets.All, temp);
+			float spineRotation = playerCamera.transform.localRotation.eulerAngles.x;
+			spineRotation = ClampAngle.Clamp(spineRotation, -20, 40);
+			photonView.RPC("UpdateSpineRotation", PhotonTargets.All, spineRotation);
 			if(manager != null) {
 				if(manager.localGas != null && gas && canGasDamage) {
 					StartCoroutine(GasDamage());
@@ -188,13 +188,13 @@ public class NetworkPlayer : MonoBehaviour {
 			if(localPlayer != null) {
 				nameTag.transform.LookAt(localPlayer.transform);
 			}
-			CanvasGroup temp = nameTag.GetComponent<CanvasGroup>();
+			CanvasGroup nameTagGroup = nameTag.GetComponent<CanvasGroup>();
 			if(localPlayer != null) {
 				if(Vector3.Distance(localPlayer.transform.position, transform.position) > 10) {
-					temp.alpha = Mathf.Lerp(temp.alpha, 0, 6 * Time.deltaTime);
+					nameTagGroup.alpha = Mathf.Lerp(nameTagGroup.alpha, 0, 6 * Time.deltaTime);
 				}
 				else {
-					temp.alpha = Mathf.Lerp(temp.alpha, 1, 6 * Time.deltaTime);
+					nameTagGroup.alpha = Mathf.Lerp(nameTagGroup.alpha, 1, 6 * Time.deltaTime);
 				}
 			}
 		}

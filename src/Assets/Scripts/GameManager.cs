@@ -64,14 +64,14 @@ public class GameManager : MonoBehaviour {
             standbyCamera.GetComponent<AudioListener>().enabled = false;
         }
 
-        GameObject[] list = GameObject.FindGameObjectsWithTag("Player");
+        GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
         if (gameStarted == true) {
-            if (list.Length == 1) {
-                if (list[0].GetComponent<PhotonView>().isMine && localPlayer != null) {
+            if (players.Length == 1) {
+                if (players[0].GetComponent<PhotonView>().isMine && localPlayer != null) {
                     Win();
                 }
             }
-        } else if(list != null && list.Length == PhotonNetwork.room.PlayerCount) {
+        } else if(players != null && players.Length == PhotonNetwork.room.PlayerCount) {
             gameStarted = true;
         }
 
@@ -97,7 +97,7 @@ public class GameManager : MonoBehaviour {
             damageIndicator.GetComponent<CanvasGroup>().alpha = Mathf.Lerp(damageIndicator.GetComponent<CanvasGroup>().alpha, 0, 6 * Time.deltaTime);
         }
 
-        playersAliveCount.text = list.Length.ToString();
+        playersAliveCount.text = players.Length.ToString();
         playersKilledCount.text = playersKilled.ToString();
 
     }

@@ -101,12 +101,12 @@ public class TerrainGeneration : MonoBehaviour{
         {
             for (int x = 0; x < terrainData.detailResolution; x++)
             {
-                var mix = TerrainSurface.GetMainTexture(new Vector2(y * terrainData.alphamapHeight / terrainData.detailResolution, x * terrainData.alphamapWidth / terrainData.detailResolution));
+                var mainTexture = TerrainSurface.GetMainTexture(new Vector2(y * terrainData.alphamapHeight / terrainData.detailResolution, x * terrainData.alphamapWidth / terrainData.detailResolution));
 
                 float y_01 = (float)y / (float)terrainData.alphamapHeight;
                 float x_01 = (float)x / (float)terrainData.alphamapWidth;
 
-                if (mix == 1)
+                if (mainTexture == 1)
                 {
                     detailMap[x, y] = detailGrassDensity;
                 }
@@ -134,12 +134,12 @@ public class TerrainGeneration : MonoBehaviour{
         {
             TreeInstance tree = new TreeInstance();
             tree = terrainData.treeInstances[i];
-            Vector3 trans = tree.position;
-            trans = this.GetComponent<Terrain>().gameObject.transform.position + new Vector3(trans.x * terrainData.size.x, trans.y * terrainData.size.y, trans.z * terrainData.size.z);
+            Vector3 treePosition = tree.position;
+            treePosition = this.GetComponent<Terrain>().gameObject.transform.position + new Vector3(treePosition.x * terrainData.size.x, treePosition.y * terrainData.size.y, treePosition.z * terrainData.size.z);
 
-            Vector3 normalisedLocation = GetNormalizedTerrainPosition(terrain, trans);
+            Vector3 normalisedLocation = GetNormalizedTerrainPosition(terrain, treePosition);
             float steepness = terrainData.GetSteepness(normalisedLocation.x, normalisedLocation.z);
-            if (terrain.SampleHeight(trans) < treeHeight || steepness >= cliffSteepness)
+            if (terrain.SampleHeight(treePosition) < treeHeight || steepness >= cliffSteepness)
             {
                 //do nothing
 

@@ -191,7 +191,7 @@ public class Weapon : MonoBehaviour
                 if (player.health > 0)
                 {
                     int shotDamage = 0;
-                    string attacker = hit.transform.name;
+                    string bone = hit.transform.name;
                     if (hit.transform.name == "Head")
                     {
                         if (player.helmet.activeInHierarchy)
@@ -237,7 +237,7 @@ public class Weapon : MonoBehaviour
                     }
 
 
-                    hit.transform.root.GetComponent<PhotonView>().RPC("Damage", PhotonTargets.All, shotDamage, weaponPhotonView.owner.NickName, attacker, shotDirection, force);
+                    hit.transform.root.GetComponent<PhotonView>().RPC("Damage", PhotonTargets.All, shotDamage, weaponPhotonView.owner.NickName, bone, shotDirection, force);
 
                 }
             }
@@ -378,9 +378,9 @@ public class Weapon : MonoBehaviour
     [PunRPC]
     void Blood(Vector3 position, Quaternion rotation)
     {
-        GameObject hole = Instantiate(blood, position, rotation);
+        GameObject bloodEffect = Instantiate(blood, position, rotation);
 
-        Destroy(hole, 1);
+        Destroy(bloodEffect, 1);
 
     }
     IEnumerator NextShoot()

@@ -88,7 +88,7 @@ public class WeaponsManager : MonoBehaviour
     }
 
     [PunRPC]
-    void AddWeapon(string weaponName, int currentMagazine, int totalBullets ,int type)
+    void AddWeapon(string weaponName, int currentMagazine, int totalBullets ,int slot)
     {
         foreach (GameObject weapon in weapons)
         {
@@ -98,7 +98,7 @@ public class WeaponsManager : MonoBehaviour
                 weapon.SetActive(true);
                 weapon.GetComponent<Weapon>().currentMagazine = currentMagazine;
                 weapon.GetComponent<Weapon>().totalBullets = totalBullets;
-                if (type == 0)
+                if (slot == 0)
                 {
                     primaryWeapon = weapon;
                     currentWeapon = primaryWeapon;
