@@ -142,8 +142,8 @@ public class Movement : MonoBehaviour {
 					if(fingerID == t.fingerId) {
 						fingerID = -1;
 						input = Vector2.zero;
-						initialPosition = Vector3.zero;
-						currentPosition = Vector3.zero;
+						initialPosition = Vector2.zero;
+						currentPosition = Vector2.zero;
 					}
 				}
 			}
@@ -151,8 +151,8 @@ public class Movement : MonoBehaviour {
 				if(t.fingerId == fingerID) {
 					fingerID = -1;
 					input = Vector2.zero;
-					initialPosition = Vector3.zero;
-					currentPosition = Vector3.zero;
+					initialPosition = Vector2.zero;
+					currentPosition = Vector2.zero;
 					showJoystick = false;
 				}
 			}
@@ -163,7 +163,7 @@ public class Movement : MonoBehaviour {
 			joystick.GetComponent<CanvasGroup>().alpha = Mathf.Lerp(joystick.GetComponent<CanvasGroup>().alpha, 1, 2 * Time.deltaTime);
 			joystick.position = initialPosition;
 			joystick.GetChild(0).position = currentPosition;
-			Vector2 joystickTempPosition = joystick.transform.GetChild(0).GetComponent<RectTransform>().localPosition;
+			Vector2 joystickTempPosition = joystick.GetChild(0).GetComponent<RectTransform>().localPosition;
 			joystickTempPosition = Vector2.ClampMagnitude(joystickTempPosition, joystick.sizeDelta.x / 2);
 			joystick.GetChild(0).GetComponent<RectTransform>().localPosition = joystickTempPosition;
 		}

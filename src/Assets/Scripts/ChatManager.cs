@@ -31,7 +31,7 @@ public class ChatManager : MonoBehaviour {
     }
 
     public void AddMessage(string username, string content) {
-        GameObject newMessage = Instantiate(message) as GameObject;
+        GameObject newMessage = Instantiate(message);
         newMessage.transform.SetParent(chatContent);
         newMessage.transform.localScale = new Vector3(1, 1, 1);
         newMessage.transform.SetAsLastSibling();

@@ -83,7 +83,7 @@ public class GameManager : MonoBehaviour {
             if (localPlayer.GetComponent<NetworkPlayer>().currentWeapon != null) {
                 Weapon currWeapon = localPlayer.GetComponent<NetworkPlayer>().currentWeapon;
 
-                weaponNameText.text = currWeapon.name.ToString();
+                weaponNameText.text = currWeapon.name;
                 weaponAmmoText.text = currWeapon.currentMagazine.ToString() + "/" + currWeapon.totalBullets.ToString();
                 if (!GetComponent<ControlManager>().aiming) {
                     ShowCrosshair();
@@ -130,8 +130,7 @@ public class GameManager : MonoBehaviour {
 
     public void SpawnPlayer() {
         Vector3 spawnPoint = new Vector3(UnityEngine.Random.Range(-350, 350), 500, UnityEngine.Random.Range(-350, 350));
-        GameObject newPlayer = PhotonNetwork.Instantiate(player.name, spawnPoint, Quaternion.identity, 0);
-        localPlayer = newPlayer;
+        localPlayer = PhotonNetwork.Instantiate(player.name, spawnPoint, Quaternion.identity, 0);
         ResetHud();
     }
 

@@ -56,8 +56,7 @@ public class LobbyManager : MonoBehaviour {
 
     public void SpawnPlayer() {
         Transform spawnPoint = spawnPoints[UnityEngine.Random.Range(0, spawnPoints.Length)];
-        GameObject newPlayer = PhotonNetwork.Instantiate(player.name, spawnPoint.position, spawnPoint.rotation, 0);
-        localPlayer = newPlayer;
+        localPlayer = PhotonNetwork.Instantiate(player.name, spawnPoint.position, spawnPoint.rotation, 0);
         ResetHud();
     }
 

@@ -39,8 +39,8 @@ public class TerrainGeneration : MonoBehaviour{
         {
             for (int x = 0; x < terrainData.alphamapWidth; x++)
             {
-                float y_01 = (float)y / (float)terrainData.alphamapHeight;
-                float x_01 = (float)x / (float)terrainData.alphamapWidth;
+                float y_01 = (float)y / terrainData.alphamapHeight;
+                float x_01 = (float)x / terrainData.alphamapWidth;
 
                 float height = terrainData.GetHeight(Mathf.RoundToInt(y_01 * terrainData.heightmapHeight), Mathf.RoundToInt(x_01 * terrainData.heightmapWidth));
 
@@ -103,9 +103,6 @@ public class TerrainGeneration : MonoBehaviour{
             {
                 var mainTexture = TerrainSurface.GetMainTexture(new Vector2(y * terrainData.alphamapHeight / terrainData.detailResolution, x * terrainData.alphamapWidth / terrainData.detailResolution));
 
-                float y_01 = (float)y / (float)terrainData.alphamapHeight;
-                float x_01 = (float)x / (float)terrainData.alphamapWidth;
-
                 if (mainTexture == 1)
                 {
                     detailMap[x, y] = detailGrassDensity;
@@ -132,10 +129,9 @@ public class TerrainGeneration : MonoBehaviour{
         var treeList = new ArrayList(); 
         for (int i = 0; i < terrainData.treeInstances.Length; i++)//loop through
         {
-            TreeInstance tree = new TreeInstance();
-            tree = terrainData.treeInstances[i];
+            TreeInstance tree = terrainData.treeInstances[i];
             Vector3 treePosition = tree.position;
-            treePosition = this.GetComponent<Terrain>().gameObject.transform.position + new Vector3(treePosition.x * terrainData.size.x, treePosition.y * terrainData.size.y, treePosition.z * terrainData.size.z);
+            treePosition = terrain.transform.position + new Vector3(treePosition.x * terrainData.size.x, treePosition.y * terrainData.size.y, treePosition.z * terrainData.size.z);
 
             Vector3 normalisedLocation = GetNormalizedTerrainPosition(terrain, treePosition);
             float steepness = terrainData.GetSteepness(normalisedLocation.x, normalisedLocation.z);
@@ -152,9 +148,8 @@ public class TerrainGeneration : MonoBehaviour{
                
 
         }
-        terrainData.treeInstances = new TreeInstance[treeList.Count];
         terrainData.treeInstances = (TreeInstance[])treeList.ToArray(typeof(TreeInstance));
-        this.GetComponent<Terrain>().Flush();
+        terrain.Flush();
     }
 
     Vector3 GetNormalizedTerrainPosition(Terrain terrain,Vector3 worldPos)

@@ -20,8 +20,8 @@ public class TerrainSurface : MonoBehaviour
         TerrainData terrainData = terrain.terrainData;
 
         Vector3 terrainPosition = terrain.transform.position;
-        int mapX = (int)(((worldPos.x - terrainPosition.x) / terrainData.size.x) * (float)terrainData.alphamapWidth);
-        int mapZ = (int)(((worldPos.z - terrainPosition.z) / terrainData.size.z) * (float)terrainData.alphamapHeight);
+        int mapX = (int)(((worldPos.x - terrainPosition.x) / terrainData.size.x) * terrainData.alphamapWidth);
+        int mapZ = (int)(((worldPos.z - terrainPosition.z) / terrainData.size.z) * terrainData.alphamapHeight);
 
         float[,,] splatMapData = terrainData.GetAlphamaps(mapX, mapZ, 1, 1);
 
@@ -36,8 +36,6 @@ public class TerrainSurface : MonoBehaviour
     {
         Terrain terrain = Terrain.activeTerrain;
         TerrainData terrainData = terrain.terrainData;
-
-        Vector3 terrainPosition = terrain.transform.position;
 
         int mapX =(int) index.x;
         int mapZ = (int)index.y;

@@ -69,7 +69,7 @@ public class Weapon : MonoBehaviour
                 scopeCamera.SetActive(false);
             }
         }
-        weaponCamera = transform.root.GetComponent<NetworkPlayer>().weaponCamera.GetComponent<Camera>();
+        weaponCamera = transform.root.GetComponent<NetworkPlayer>().weaponCamera;
         defaultFov = weaponCamera.fieldOfView;
         currentMagazine = magazineSize;
         currentRecoil = recoil;
@@ -120,7 +120,7 @@ public class Weapon : MonoBehaviour
                 transform.root.GetComponent<Look>().Recoil(Random.Range(-currentRecoil.y, currentRecoil.y), 1);
 
                 currentMagazine--;
-                transform.GetChild(0).transform.localPosition = Vector3.Lerp(transform.GetChild(0).transform.localPosition, new Vector3(0, 0, -recoilFactor), 100 * Time.deltaTime);
+                transform.GetChild(0).localPosition = Vector3.Lerp(transform.GetChild(0).localPosition, new Vector3(0, 0, -recoilFactor), 100 * Time.deltaTime);
                 muzzleFlash.enabled = true;
                 muzzleFlash.transform.Rotate(0, 0, Random.Range(-180, 180));
             }
@@ -136,7 +136,7 @@ public class Weapon : MonoBehaviour
                 transform.root.GetComponent<Look>().Recoil(Random.Range(-currentRecoil.y, currentRecoil.y), 1);
 
                 currentMagazine--;
-                transform.GetChild(0).transform.localPosition = Vector3.Lerp(transform.GetChild(0).transform.localPosition, new Vector3(0, 0, -recoilFactor), 100 * Time.deltaTime);
+                transform.GetChild(0).localPosition = Vector3.Lerp(transform.GetChild(0).localPosition, new Vector3(0, 0, -recoilFactor), 100 * Time.deltaTime);
                 muzzleFlash.enabled = true;
                 muzzleFlash.transform.Rotate(0, 0, Random.Range(-180, 180));
             }
@@ -147,7 +147,7 @@ public class Weapon : MonoBehaviour
         }
         else//weapon position and kickback
         {
-            transform.GetChild(0).transform.localPosition = Vector3.Lerp(transform.GetChild(0).transform.localPosition, Vector3.zero, 10 * Time.deltaTime);
+            transform.GetChild(0).localPosition = Vector3.Lerp(transform.GetChild(0).localPosition, Vector3.zero, 10 * Time.deltaTime);
             muzzleFlash.enabled = false;
         }
 
