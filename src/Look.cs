@@ -38,7 +38,7 @@ public class Look : MonoBehaviour {
 			TouchControl();
 		}
 		else {
-			weaponsTargetRotation = Quaternion.Euler(0, 0, 0);
+			weaponsTargetRotation = Quaternion.identity;
 		}
 		if(control.aiming) {
 			currentSensitivity = aimingSensitivity;
@@ -71,7 +71,7 @@ public class Look : MonoBehaviour {
 			if(t.phase == TouchPhase.Began) {
 				if(t.position.x > Screen.width / 2) {
 					fingerID = t.fingerId;
-					weaponsTargetRotation = Quaternion.Euler(0, 0, 0);
+					weaponsTargetRotation = Quaternion.identity;
 				}
 			}
 			else if(t.phase == TouchPhase.Moved) {
@@ -84,21 +84,21 @@ public class Look : MonoBehaviour {
 							weaponsTargetRotation.y = t.deltaPosition.x * swayAmount * Time.deltaTime;
 						}
 						else {
-							weaponsTargetRotation = Quaternion.Euler(0, 0, 0);
+							weaponsTargetRotation = Quaternion.identity;
 						}
 					}
 				}
 				else{
 					if(fingerID == t.fingerId) {
 						fingerID = -1;
-						weaponsTargetRotation = Quaternion.Euler(0, 0, 0);
+						weaponsTargetRotation = Quaternion.identity;
 					}
 				}
 			}
 			else if(t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) {
 				if(t.fingerId == fingerID) {
 					fingerID = -1;
-					weaponsTargetRotation = Quaternion.Euler(0, 0, 0);
+					weaponsTargetRotation = Quaternion.identity;
 				}
 			}
 		}

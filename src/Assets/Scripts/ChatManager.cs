@@ -33,7 +33,7 @@ public class ChatManager : MonoBehaviour {
     public void AddMessage(string username, string content) {
         GameObject newMessage = Instantiate(message);
         newMessage.transform.SetParent(chatContent);
-        newMessage.transform.localScale = new Vector3(1, 1, 1);
+        newMessage.transform.localScale = Vector3.one;
         newMessage.transform.SetAsLastSibling();
         newMessage.GetComponent<Text>().text = username + ": " + content;
         Destroy(newMessage, 8);
