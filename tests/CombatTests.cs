@@ -1,4 +1,4 @@
-// Jobs 11-15, 19: items, gear and heal, weapon slots, shooting, aim and reload, other players; and their rules.
+// Items, gear and heal, weapon slots, shooting, aim and reload, other players; and their rules.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

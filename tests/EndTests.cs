@@ -1,4 +1,4 @@
-// Jobs 16-18: damage and death, the gas and the map, the match's end; and their rules.
+// Damage and death, the gas and the map, the match's end; and their rules.
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;

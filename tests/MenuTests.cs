@@ -1,4 +1,4 @@
-// Jobs 1-6: menu, ads, shop, find game, lobby, chat, from the start through typed commands.
+// Menu, ads, shop, find game, lobby, chat, from the start through typed commands.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;

@@ -1,4 +1,4 @@
-// Jobs 7-10, 20, 21: landing, moving, looking, footsteps, terrain, FPS counter; and their rules.
+// Landing, moving, looking, footsteps, terrain, FPS counter; and their rules.
 using System.Linq;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
