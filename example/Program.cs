@@ -38,80 +38,80 @@ public static class Program {
 	// Carries out one typed command; what went wrong is printed in one line.
 	public static void Command(string line) {
 		line = line.Trim();
-		string[] a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-		if(a.Length == 0) {
+		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if(words.Length == 0) {
 			return;
 		}
 		try {
-			Run(line, a);
+			Run(line, words);
 		}
 		catch(Exception e) {
 			if(e is TargetInvocationException && e.InnerException != null) {
 				e = e.InnerException;
 			}
-			Console.WriteLine(a[0] + ": " + (e is Refusal ? "" : e.GetType().Name + ": ") + e.Message.Split('\n')[0]);
+			Console.WriteLine(words[0] + ": " + (e is Refusal ? "" : e.GetType().Name + ": ") + e.Message.Split('\n')[0]);
 		}
 	}
 
-	static void Run(string line, string[] a) {
-		switch(a[0]) {
+	static void Run(string line, string[] words) {
+		switch(words[0]) {
 			case "show":
 				Show();
 				return;
 			case "wait":
-				Need(a, 2, "wait SECONDS");
-				Engine.Run(F(a[1]));
+				Need(words, 2, "wait SECONDS");
+				Engine.Run(Number(words[1]));
 				return;
 			case "touch":
-				Need(a, 5, "touch FINGER PHASE X Y");
-				if(!Enum.TryParse(a[2], true, out TouchPhase phase)) {
-					throw new Refusal("not a touch phase: " + a[2]);
+				Need(words, 5, "touch FINGER PHASE X Y");
+				if(!Enum.TryParse(words[2], true, out TouchPhase phase)) {
+					throw new Refusal("not words touch phase: " + words[2]);
 				}
-				Input.AddTouch((int)F(a[1]), phase, new Vector2(F(a[3]), F(a[4])));
+				Input.AddTouch((int)Number(words[1]), phase, new Vector2(Number(words[3]), Number(words[4])));
 				break;
 			case "text":
-				Need(a, 2, "text OBJECT VALUE");
+				Need(words, 2, "text OBJECT VALUE");
 				TypeText(line.Substring(4).Trim());
 				break;
 			case "remote":
-				Need(a, 3, "remote NAME join|spawn|leave");
+				Need(words, 3, "remote NAME join|spawn|leave");
 				if(PhotonNetwork.room == null) {
 					throw new Refusal("not in a room");
 				}
-				if(a[2] == "join") {
-					if(PhotonNetwork.playerList.Any(p => p.NickName == a[1])) {
-						throw new Refusal(a[1] + " is already in the room");
+				if(words[2] == "join") {
+					if(PhotonNetwork.playerList.Any(p => p.NickName == words[1])) {
+						throw new Refusal(words[1] + " is already in the room");
 					}
-					PhotonNetwork.RemoteJoin(a[1]);
+					PhotonNetwork.RemoteJoin(words[1]);
 				}
-				else if(a[2] == "leave") {
-					PhotonNetwork.RemoteLeave(Player(a[1]));
+				else if(words[2] == "leave") {
+					PhotonNetwork.RemoteLeave(Player(words[1]));
 				}
-				else if(a[2] == "spawn") {
-					Spawn(Player(a[1]));
+				else if(words[2] == "spawn") {
+					Spawn(Player(words[1]));
 				}
 				else {
-					throw new Refusal("join, spawn or leave, not " + a[2]);
+					throw new Refusal("join, spawn or leave, not " + words[2]);
 				}
 				break;
 			case "rpc":
-				Need(a, 3, "rpc OWNER METHOD args");
-				Rpc(Player(a[1]), a);
+				Need(words, 3, "rpc OWNER METHOD args");
+				Rpc(Player(words[1]), words);
 				break;
 			default:
-				Button(a);
+				Button(words);
 				break;
 		}
 		Engine.Frame();
 	}
 
 	// `Type.Method args`: calls the public method of the scene's active component of that type.
-	static void Button(string[] a) {
-		int dot = a[0].IndexOf('.');
+	static void Button(string[] words) {
+		int dot = words[0].IndexOf('.');
 		if(dot < 1) {
 			throw new Refusal("unknown command; commands: Type.Method args, text, touch, wait, remote, rpc, show");
 		}
-		string typeName = a[0].Substring(0, dot), methodName = a[0].Substring(dot + 1);
+		string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
 		Type type = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).SelectMany(Types)
 			.FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t)) ?? throw new Refusal("no component type " + typeName);
 		Component component = Engine.Objects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Component>())
@@ -121,7 +121,7 @@ public static class Program {
 			throw new Refusal(typeName + " has no public method " + methodName);
 		}
 		foreach(MethodInfo method in methods) {
-			object[] args = Args(method.GetParameters(), a, 1);
+			object[] args = Args(method.GetParameters(), words, 1);
 			if(args != null) {
 				if(method.Invoke(component, args) is IEnumerator routine && component is MonoBehaviour behaviour) {
 					behaviour.StartCoroutine(routine);
@@ -143,7 +143,7 @@ public static class Program {
 			field.text = value;
 		}
 		else {
-			go.GetComponent<Slider>().value = F(value);
+			go.GetComponent<Slider>().value = Number(value);
 		}
 	}
 
@@ -170,19 +170,19 @@ public static class Program {
 
 	// `rpc OWNER METHOD args`: METHOD called on all clients through the view OWNER owns (scene views: the master)
 	// whose object has that [PunRPC].
-	static void Rpc(PhotonPlayer owner, string[] a) {
+	static void Rpc(PhotonPlayer owner, string[] words) {
 		var found = (from go in Engine.Objects() orderby go.activeInHierarchy descending
 			from view in go.GetComponents<PhotonView>() where (view.owner ?? PhotonNetwork.playerList[0]).NickName == owner.NickName
 			from behaviour in go.GetComponents<MonoBehaviour>()
-			from method in behaviour.GetType().GetMethods(all) where method.Name == a[2] && method.IsDefined(typeof(PunRPC), true)
+			from method in behaviour.GetType().GetMethods(all) where method.Name == words[2] && method.IsDefined(typeof(PunRPC), true)
 			select (view, method)).ToList();
 		if(found.Count == 0) {
-			throw new Refusal(a[1] + " owns no view with an RPC " + a[2]);
+			throw new Refusal(words[1] + " owns no view with an RPC " + words[2]);
 		}
 		foreach(var (view, method) in found) {
-			object[] args = Args(method.GetParameters(), a, 3);
+			object[] args = Args(method.GetParameters(), words, 3);
 			if(args != null) {
-				view.RPC(a[2], PhotonTargets.All, args);
+				view.RPC(words[2], PhotonTargets.All, args);
 				return;
 			}
 		}
@@ -235,33 +235,33 @@ public static class Program {
 		return true;
 	}
 
-	// The arguments a[from..] as the parameters' types (a Vector3 takes three numbers, a last string the rest), or null.
-	static object[] Args(ParameterInfo[] parameters, string[] a, int from) {
+	// The words[from..] as the parameters' types (a Vector3 takes three numbers, a last string the rest), or null.
+	static object[] Args(ParameterInfo[] parameters, string[] words, int from) {
 		object[] args = new object[parameters.Length];
 		int i = from;
 		for(int k = 0; k < parameters.Length; k++) {
 			Type type = parameters[k].ParameterType;
-			int n = type == typeof(Vector3) ? 3 : type == typeof(string) && k == parameters.Length - 1 ? Math.Max(1, a.Length - i) : 1;
-			if(i + n > a.Length) {
+			int n = type == typeof(Vector3) ? 3 : type == typeof(string) && k == parameters.Length - 1 ? Math.Max(1, words.Length - i) : 1;
+			if(i + n > words.Length) {
 				return null;
 			}
-			string s = a[i];
-			args[k] = type == typeof(Vector3) ? new Vector3(F(s), F(a[i + 1]), F(a[i + 2]))
-				: type == typeof(string) ? string.Join(" ", a, i, n)
+			string s = words[i];
+			args[k] = type == typeof(Vector3) ? new Vector3(Number(s), Number(words[i + 1]), Number(words[i + 2]))
+				: type == typeof(string) ? string.Join(" ", words, i, n)
 				: type == typeof(bool) ? bool.Parse(s)
 				: type.IsEnum ? Enum.Parse(type, s, true)
-				: Convert.ChangeType(F(s), type);
+				: Convert.ChangeType(Number(s), type);
 			i += n;
 		}
-		return i == a.Length ? args : null;
+		return i == words.Length ? args : null;
 	}
 
-	static float F(string s) {
+	static float Number(string s) {
 		return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : throw new Refusal("not a number: " + s);
 	}
 
-	static void Need(string[] a, int count, string usage) {
-		if(a.Length < count) {
+	static void Need(string[] words, int count, string usage) {
+		if(words.Length < count) {
 			throw new Refusal("usage: " + usage);
 		}
 	}
