@@ -179,29 +179,29 @@ public static class Scenes {
 
 	// The World player (world) or the Lobby player: the owner's NetworkPlayer enables Look, Movement, Parachute, cameras.
 	static GameObject Player(string name, bool world) {
-		GameObject p = Network(new GameObject(name, typeof(CharacterController), typeof(PhotonView), typeof(NetworkPlayer), typeof(Look), typeof(Movement), typeof(Footsteps), typeof(AudioSource)));
-		p.tag = "Player";
-		NetworkPlayer np = p.GetComponent<NetworkPlayer>();
-		Look look = p.GetComponent<Look>();
-		Movement move = p.GetComponent<Movement>();
-		Footsteps steps = p.GetComponent<Footsteps>();
-		np.health = 100;
-		np.deadReplacement = deadReplacement;
-		np.playerCamera = Obj("Player Camera", p.transform, new Vector3(0, 0.7f, 0), typeof(Camera), typeof(AudioListener), typeof(BloomOptimized), typeof(VignetteAndChromaticAberration));
-		Transform cam = np.playerCamera.transform;
-		np.playerGraphics = Obj("Player Graphics", p.transform, Vector3.zero, typeof(Animator));
-		Transform graphics = np.playerGraphics.transform;
-		np.playerAnimator = move.playerAnimator = np.playerGraphics.GetComponent<Animator>();
-		np.playerSpine = Obj("Spine Bone", graphics, new Vector3(0, 0.2f, 0)).transform;
-		np.chestPlate = Obj("Chestplate", graphics, new Vector3(0, 0.35f, 0));
-		np.heavyChestPlate = Obj("Heavy Chestplate", graphics, new Vector3(0, 0.35f, 0));
-		np.helmet = Obj("Helmet", graphics, new Vector3(0, 0.8f, 0));
-		np.chestPlate.SetActive(false);
-		np.heavyChestPlate.SetActive(false);
-		np.helmet.SetActive(false);
-		np.nameTag = UI("Name Tag", p.transform, typeof(CanvasGroup));
-		np.nameTag.transform.localPosition = new Vector3(0, 1.3f, 0);
-		Label("Name", np.nameTag.transform);
+		GameObject player = Network(new GameObject(name, typeof(CharacterController), typeof(PhotonView), typeof(NetworkPlayer), typeof(Look), typeof(Movement), typeof(Footsteps), typeof(AudioSource)));
+		player.tag = "Player";
+		NetworkPlayer networkPlayer = player.GetComponent<NetworkPlayer>();
+		Look look = player.GetComponent<Look>();
+		Movement move = player.GetComponent<Movement>();
+		Footsteps steps = player.GetComponent<Footsteps>();
+		networkPlayer.health = 100;
+		networkPlayer.deadReplacement = deadReplacement;
+		networkPlayer.playerCamera = Obj("Player Camera", player.transform, new Vector3(0, 0.7f, 0), typeof(Camera), typeof(AudioListener), typeof(BloomOptimized), typeof(VignetteAndChromaticAberration));
+		Transform cam = networkPlayer.playerCamera.transform;
+		networkPlayer.playerGraphics = Obj("Player Graphics", player.transform, Vector3.zero, typeof(Animator));
+		Transform graphics = networkPlayer.playerGraphics.transform;
+		networkPlayer.playerAnimator = move.playerAnimator = networkPlayer.playerGraphics.GetComponent<Animator>();
+		networkPlayer.playerSpine = Obj("Spine Bone", graphics, new Vector3(0, 0.2f, 0)).transform;
+		networkPlayer.chestPlate = Obj("Chestplate", graphics, new Vector3(0, 0.35f, 0));
+		networkPlayer.heavyChestPlate = Obj("Heavy Chestplate", graphics, new Vector3(0, 0.35f, 0));
+		networkPlayer.helmet = Obj("Helmet", graphics, new Vector3(0, 0.8f, 0));
+		networkPlayer.chestPlate.SetActive(false);
+		networkPlayer.heavyChestPlate.SetActive(false);
+		networkPlayer.helmet.SetActive(false);
+		networkPlayer.nameTag = UI("Name Tag", player.transform, typeof(CanvasGroup));
+		networkPlayer.nameTag.transform.localPosition = new Vector3(0, 1.3f, 0);
+		Label("Name", networkPlayer.nameTag.transform);
 		look.playerCamera = cam;
 		look.swayAmount = 0.05f;
 		look.swaySmooth = 4;
@@ -221,32 +221,32 @@ public static class Scenes {
 			for(int i = 0; i < bones.Length; i++) {
 				Box(bones[i], graphics, bonePositions[i], boneSizes[i], null);
 			}
-			Parachute chute = p.AddComponent<Parachute>();
-			chute.parachute = Obj("Parachute", p.transform, new Vector3(0, 3, 0));
+			Parachute chute = player.AddComponent<Parachute>();
+			chute.parachute = Obj("Parachute", player.transform, new Vector3(0, 3, 0));
 			chute.parachute.SetActive(false);
 			chute.enabled = false;
 			GameObject weapons = Obj("Weapons", cam, Vector3.zero, typeof(PhotonView), typeof(Animator), typeof(WeaponsManager));
 			WeaponsManager manager = weapons.GetComponent<WeaponsManager>();
 			manager.weapons = Enumerable.Range(0, guns.Length).Select(i => Gun(weapons.transform, i)).ToArray();
 			manager.weaponPickups = pickups.Skip(4).ToArray();
-			np.weaponCamera = Obj("Weapon Camera", cam, Vector3.zero, typeof(Camera)).GetComponent<Camera>();
-			np.weaponCamera.fieldOfView = 60;
-			np.weaponCamera.enabled = false;
-			Pickup pickup = np.playerCamera.AddComponent<Pickup>();
+			networkPlayer.weaponCamera = Obj("Weapon Camera", cam, Vector3.zero, typeof(Camera)).GetComponent<Camera>();
+			networkPlayer.weaponCamera.fieldOfView = 60;
+			networkPlayer.weaponCamera.enabled = false;
+			Pickup pickup = networkPlayer.playerCamera.AddComponent<Pickup>();
 			pickup.range = 3;
 			pickup.layer = mask;
 			look.playerWeapons = weapons.transform;
 			move.weaponsAnimator = weapons.GetComponent<Animator>();
-			np.weapons = np.playerWeapons = Obj("Third Person Weapons", np.playerSpine, new Vector3(0.3f, 0.1f, 0.3f));
+			networkPlayer.weapons = networkPlayer.playerWeapons = Obj("Third Person Weapons", networkPlayer.playerSpine, new Vector3(0.3f, 0.1f, 0.3f));
 			foreach(var g in guns) {
-				Obj(g.name, np.playerWeapons.transform, Vector3.zero).SetActive(false);
+				Obj(g.name, networkPlayer.playerWeapons.transform, Vector3.zero).SetActive(false);
 			}
 		}
-		foreach(Behaviour b in np.playerCamera.GetComponents<Behaviour>()) {
+		foreach(Behaviour b in networkPlayer.playerCamera.GetComponents<Behaviour>()) {
 			b.enabled = false;
 		}
 		look.enabled = move.enabled = false;
-		return p;
+		return player;
 	}
 
 	// The first-person gun guns[i], inactive until picked up.
