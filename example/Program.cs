@@ -65,7 +65,7 @@ public static class Program {
 			case "touch":
 				Need(words, 5, "touch FINGER PHASE X Y");
 				if(!Enum.TryParse(words[2], true, out TouchPhase phase)) {
-					throw new Refusal("not words touch phase: " + words[2]);
+					throw new Refusal("not a touch phase: " + words[2]);
 				}
 				Input.AddTouch((int)Number(words[1]), phase, new Vector2(Number(words[3]), Number(words[4])));
 				break;
